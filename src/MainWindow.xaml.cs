@@ -94,6 +94,7 @@ namespace Installer20210304
         {
        
             ProcessDescription.Text = "アップデート・修復の準備をしています";
+            if (!Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\WebYaSan\\Debug")) return;
             string[] files = Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\WebYaSan\\Debug", "*", System.IO.SearchOption.TopDirectoryOnly);
 
 
@@ -172,6 +173,11 @@ namespace Installer20210304
 
         void downloadClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                CloseDueToError();
+                return;
+            }
             BackWork.DoWork += UnFrozenZip;
             BackWork.RunWorkerCompleted += Worker_RunWorkerCompleted;
             BackWork.RunWorkerAsync();
@@ -193,7 +199,19 @@ namespace Installer20210304
 
         private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                CloseDueToError();
+                return;
+            }
             CloseWindow();
+        }
+
+        private async void CloseDueToError()
+        {
+            ProcessDescription.Text = "エラーが発生し、インストールが完了できませんでした。";
+            await Task.Delay(2000);
+            Close();
         }
 
         private async void CloseWindow()
@@ -204,6 +222,7 @@ namespace Installer20210304
 
 
             LoadPanel.Visibility = Visibility.Collapsed;
+            MediaVideo.LoadedBehavior = MediaState.Close;
             await Task.Delay(1500);
             ProcessCompleted.Visibility = Visibility.Visible;
             await Task.Delay(1000);
@@ -282,6 +301,7 @@ namespace Installer20210304
 
         private async void StartTutorial()
         {
+            if (LoadPanel.Visibility == Visibility.Collapsed) return;
             LoadVideo(i);
         }
 

@@ -257,11 +257,10 @@ namespace Installer20210304
             string startmenu = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu)+"\\ウェブ屋さん.lnk";
             string appli = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\WebYaSan\\Debug\\WebYaSan.exe";
             var shell = new WshShell();
-            var shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(startmenu);
 
 
             // ショートカット作成
-            var lnk = (IWshShortcut)shortcut;
+            var lnk = (IWshShortcut)shell.CreateShortcut(startmenu);
 
             // 対象のプログラムを指定する
             lnk.TargetPath = appli;

@@ -67,7 +67,7 @@ namespace Installer20210304
             //アプリケーションファイルの事前存在確認
             if (Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\WebYaSan"))
             {
-                CloseDueToAlready();
+                Repair();
                 return;
             }
 
@@ -119,7 +119,7 @@ namespace Installer20210304
             }
 
         }
-        private async void CloseDueToAlready()
+        private async void Repair()
         {
 
             OldDelete();

@@ -178,12 +178,12 @@ namespace Installer20210304
                 CloseDueToError();
                 return;
             }
-            BackWork.DoWork += UnFrozenZip;
+            BackWork.DoWork += ExtractZip;
             BackWork.RunWorkerCompleted += Worker_RunWorkerCompleted;
             BackWork.RunWorkerAsync();
         }
 
-        private void UnFrozenZip(object sender, DoWorkEventArgs e)
+        private void ExtractZip(object sender, DoWorkEventArgs e)
         {
             this.Dispatcher.Invoke(() =>
             {
